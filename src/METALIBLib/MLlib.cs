@@ -695,6 +695,7 @@ namespace METALIBLib
 				dSeALow = null;
 				dSeAClose = null;
 				dSeAVolume = null;
+				dSeAOpenInt = null;
 				iSeADate = null;
 				iSeATime = null;
 			}

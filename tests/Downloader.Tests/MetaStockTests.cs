@@ -287,11 +287,15 @@ namespace Downloader.Tests
 			Assert.Equal(E.BC_SECURITY_NAME_NOT_FOUND, Code(() => reader.OpenSecurityByName("Nobody")));
 			Assert.Equal(E.BC_SECURITY_SYMBOL_NOT_FOUND, Code(() => reader.OpenSecurityBySymbol("NONE")));
 
+			reader.OpenSecurityBySymbol("ABC");
+			reader.ReadDayArray();
+			reader.CloseSecurity();
 			reader.OpenSecurityByName("Empty One");
 			Assert.Equal(0, reader.iSeRecords);
 			reader.ReadDayArray();
 			Assert.Null(reader.iSeADate);
 			Assert.Null(reader.dSeAClose);
+			Assert.Null(reader.dSeAOpenInt);
 			reader.CloseSecurity();
 
 			reader.OpenSecurityBySymbol("ABC");
