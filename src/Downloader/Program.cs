@@ -70,10 +70,8 @@ namespace Downloader
 				MLInternetQuotesClass quotes = new MLInternetQuotesClass();
 				quotes.DownloadHistoricalQuotes(sSymbol, writer.GetPrev3Date(), iToday, DOWNLOADINTERVAL.D, pref.bAdjustOHLC);
 				int iRows = quotes.aiDate == null ? 0 : quotes.aiDate.Length;
-				if (iRows > 0)
-				{
-					writer.AppendDataRecArray(quotes.aiDate, null, quotes.adOpen, quotes.adHigh, quotes.adLow, quotes.adClose, quotes.adVolume, quotes.adOpenInt);
-				}
+				// With no rows aiDate stays null, which AppendDataRecArray takes as nothing to append.
+				writer.AppendDataRecArray(quotes.aiDate, null, quotes.adOpen, quotes.adHigh, quotes.adLow, quotes.adClose, quotes.adVolume, quotes.adOpenInt);
 				quotes.DownloadHistoricalAdjustments(sSymbol, writer.iMaFirstDate, iToday, DOWNLOADINTERVAL.D);
 				pref.lastAdjustRecord(sDirectory, writer.sMaSecName, writer.iMaLastDate, quotes.aAdjDate, quotes.aAdjPrice);
 				Trace.WriteLine(sSymbol + ": " + iRows + " rows received, last date " + writer.iMaLastDate);
