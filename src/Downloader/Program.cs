@@ -59,13 +59,9 @@ namespace Downloader
 				writer.ReadMaster();
 				symbols.Add(writer.sMaSecSymbol);
 			}
-			writer.CloseDirectory();
 
-			// The folder is opened again for each security, so that closing it closes that
-			// security's data file too.
 			foreach (string sSymbol in symbols)
 			{
-				writer.OpenDirectory(sDirectory);
 				writer.OpenSecurityBySymbol(sSymbol);
 				MLInternetQuotesClass quotes = new MLInternetQuotesClass();
 				quotes.DownloadHistoricalQuotes(sSymbol, writer.GetPrev3Date(), iToday, DOWNLOADINTERVAL.D, pref.bAdjustOHLC);
@@ -75,8 +71,8 @@ namespace Downloader
 				quotes.DownloadHistoricalAdjustments(sSymbol, writer.iMaFirstDate, iToday, DOWNLOADINTERVAL.D);
 				pref.lastAdjustRecord(sDirectory, writer.sMaSecName, writer.iMaLastDate, quotes.aAdjDate, quotes.aAdjPrice);
 				Trace.WriteLine(sSymbol + ": " + iRows + " rows received, last date " + writer.iMaLastDate);
-				writer.CloseDirectory();
 			}
+			writer.CloseDirectory();
 		}
 	}
 }

@@ -232,6 +232,7 @@ namespace METALIBLib
             sMaSecFileName = sDirectory + "\\F" + emasterDetail.getFileNumber() + ".DAT";
             sMaDopFileName = sDirectory + "\\F" + emasterDetail.getFileNumber() + ".DOP";
 
+            if (fsData != null) fsData.Close();
             // CreateNew throws if a data file with this number already exists instead of
             // overwriting it.
             fsData = new MSFileStream(sMaSecFileName, FileMode.CreateNew, FileAccess.Write, FileShare.Read);

@@ -412,6 +412,7 @@ namespace METALIBLib
 			dataHeader = new DataHeader(emasterDetail.getNumberOfFields(), emasterDetail.getTimeFrame());
 			dataDetail = new DataDetail(emasterDetail.getNumberOfFields(), emasterDetail.getTimeFrame());
 
+			if (fsData != null) fsData.Close();
 			fsData = new MSFileStream(sMaSecFileName, FileMode.Open, access, share);
 			int iRead = fsData.Read(dataHeader.iobuff, 0, dataHeader.reclen);
 			if (iRead != dataHeader.reclen)
@@ -479,6 +480,7 @@ namespace METALIBLib
 			dataHeader = new DataHeader(emasterDetail.getNumberOfFields(), emasterDetail.getTimeFrame());
 			dataDetail = new DataDetail(emasterDetail.getNumberOfFields(), emasterDetail.getTimeFrame());
 
+			if (fsData != null) fsData.Close();
 			fsData = new MSFileStream(sMaSecFileName, FileMode.Open, access, share);
 			int iRead = fsData.Read(dataHeader.iobuff, 0, dataHeader.reclen);
 			if (iRead != dataHeader.reclen)

@@ -115,6 +115,8 @@ namespace Downloader.Tests
 			writer.AppendSecurity("WK", "Weekly Sixteen16", PERIODICITY.Weekly);
 			writer.AppendSecurity("LONGNAME", "A name longer than sixteen", "M");
 			Assert.Equal(E.BC_DUPLICATE_RECORD, Code(() => writer.AppendSecurity("ABC", "Other", "D")));
+			writer.OpenSecurityBySymbol("ABC");
+			Append(writer, 20240102);
 			writer.CloseDirectory();
 
 			byte[] emaster = File.ReadAllBytes(Path.Combine(sDirectory, "EMASTER"));
@@ -123,7 +125,8 @@ namespace Downloader.Tests
 			Assert.Equal(4 * 53, master.Length);
 			Assert.Equal(new byte[] { 3, 3 }, new byte[] { emaster[0], emaster[2] });
 			Assert.Equal(new byte[] { 3, 3 }, new byte[] { master[0], master[2] });
-			Assert.Equal(28, new FileInfo(Path.Combine(sDirectory, "F1.DAT")).Length);
+			Assert.Equal(28, new FileInfo(Path.Combine(sDirectory, "F2.DAT")).Length);
+			Assert.Equal(new int[] { 20240102 }, Open(sDirectory, "ABC").iSeADate);
 			Assert.Equal(7, File.ReadAllLines(Path.Combine(sDirectory, "F3.DOP")).Length);
 
 			MasterDetail entry = MasterEntry(sDirectory, 1);
