@@ -67,16 +67,19 @@ namespace Downloader
 		}
 
 		/// <summary>
-		/// The finalizer saves the file as well, so the settings may be written twice: once by
-		/// Close and once at collection.
+		/// The finalizer saves the file only for an instance that was never closed.
 		/// </summary>
 		~preference()
 		{
 			Close();
 		}
 
+		/// <summary>
+		/// Writes the file once; the finalizer no longer writes it again at collection.
+		/// </summary>
 		public void Close()
         {
+            GC.SuppressFinalize(this);
             WriteXMLDoc();
 		}
 

@@ -120,6 +120,13 @@ namespace Downloader.Tests
 			Assert.Equal("new@example.org", loaded.sEmail);
 			Assert.Equal("KEY", loaded.sLicenseKey);
 			Assert.False(loaded.bAdjustOHLC);
+
+			// Once closed, a preference that is collected does not write the file again.
+			new Action(() => new preference().Close())();
+			File.WriteAllText("settings.xml", "<xml/>");
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.Equal("<xml/>", File.ReadAllText("settings.xml"));
 		}
 
 		[Fact]
