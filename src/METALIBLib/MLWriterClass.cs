@@ -377,6 +377,8 @@ namespace METALIBLib
             dataHeader.setMaxRec(0);
             dataHeader.setLastRec(1);
             fsData.SetLength(dataHeader.reclen);
+            fsData.Seek(0, SeekOrigin.Begin);
+            fsData.Write(dataHeader.iobuff, 0, dataHeader.reclen);
             fsData.Seek(dataHeader.reclen, SeekOrigin.Begin);
             UpdateHeaderDates(); 
         }
@@ -451,7 +453,8 @@ namespace METALIBLib
 
         /// <summary>
         /// Keeps the file in date order: a newer date goes after the last older record, an equal
-        /// date overwrites that record, and only the date part is compared.
+        /// date overwrites that record, a date older than every record goes first, and only the
+        /// date part is compared.
         /// </summary>
         public void AppendDataRec(int iDate, int iTime, double dOpen, double dHigh, double dLow, double dClose, double dVolume, double dOpenInterest)
         {
@@ -505,7 +508,13 @@ namespace METALIBLib
                             fsData.Write(dataDetail.iobuff, 0, dataDetail.reclen);
                             break;
                         }
-                    }     // Else do nothing, iDate < dTemp            
+                        if (i == iLength) // iDate < every date: insert before the first record
+                        {
+                            fsData.Seek(dataHeader.reclen, SeekOrigin.Begin);
+                            fsData.Insert(dataDetail.iobuff, 0, dataDetail.reclen);
+                            bAdded = true;
+                        }
+                    }     // Else go on to the older record, iDate < dTemp            
                  }
              }
              else

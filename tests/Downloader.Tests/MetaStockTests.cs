@@ -162,32 +162,32 @@ namespace Downloader.Tests
 			string sDirectory;
 			MLWriterClass writer = NewFolder(out sDirectory);
 			writer.AppendSecurity("ABC", "ABC Corp", "D", new DateTime(2024, 1, 1));
-			Append(writer, 20240103, 20240105);
+			Append(writer, 20240103, 20240105, 20240102);
 			writer.AppendDataRecArray(new int[] { 20240104, 20240110 }, null, new double[] { 4, 10 }, new double[] { 5, 11 },
 				new double[] { 3, 9 }, new double[] { 4.5, 10.5 }, new double[] { 100, 200 }, new double[] { 1, 2 });
 			writer.AppendDataRec(20240105, 0, 50.25, 51, 49, 50.5, 5000, 7);
-			Assert.Equal(20240103, writer.iMaFirstDate);
+			Assert.Equal(20240102, writer.iMaFirstDate);
 			Assert.Equal(20240110, writer.iMaLastDate);
 			Assert.Equal(E.BC_ARRAYS_MUST_HAVE_SAME_SIZE, Code(() => writer.AppendDataRecArray(new int[] { 20240111 }, null,
 				new double[] { 1, 2 }, new double[] { 1 }, new double[] { 1 }, new double[] { 1 }, new double[] { 1 }, new double[] { 1 })));
 			writer.CloseDirectory();
 
 			byte[] data = File.ReadAllBytes(Path.Combine(sDirectory, "F1.DAT"));
-			Assert.Equal(28 * 5, data.Length);
-			Assert.Equal(4, MStools.getShort(data, 0));
-			Assert.Equal(5, MStools.getShort(data, 2));
-			Assert.Equal(new DateTime(2024, 1, 3), MasterEntry(sDirectory, 1).getFirstDate());
+			Assert.Equal(28 * 6, data.Length);
+			Assert.Equal(5, MStools.getShort(data, 0));
+			Assert.Equal(6, MStools.getShort(data, 2));
+			Assert.Equal(new DateTime(2024, 1, 2), MasterEntry(sDirectory, 1).getFirstDate());
 			Assert.Equal(new DateTime(2024, 1, 10), MasterEntry(sDirectory, 1).getLastDate());
 
 			MLReaderClass reader = Open(sDirectory, "ABC");
-			Assert.Equal(new int[] { 20240103, 20240104, 20240105, 20240110 }, reader.iSeADate);
-			Assert.Equal(new double[] { 3, 4, 50.25, 10 }, reader.dSeAOpen);
-			Assert.Equal(new double[] { 4, 5, 51, 11 }, reader.dSeAHigh);
-			Assert.Equal(new double[] { 2, 3, 49, 9 }, reader.dSeALow);
-			Assert.Equal(new double[] { 3.5, 4.5, 50.5, 10.5 }, reader.dSeAClose);
-			Assert.Equal(new double[] { 1000, 100, 5000, 200 }, reader.dSeAVolume);
-			Assert.Equal(new double[] { 0, 1, 7, 2 }, reader.dSeAOpenInt);
-			Assert.Equal(20240103, reader.iMaFirstDate);
+			Assert.Equal(new int[] { 20240102, 20240103, 20240104, 20240105, 20240110 }, reader.iSeADate);
+			Assert.Equal(new double[] { 2, 3, 4, 50.25, 10 }, reader.dSeAOpen);
+			Assert.Equal(new double[] { 3, 4, 5, 51, 11 }, reader.dSeAHigh);
+			Assert.Equal(new double[] { 1, 2, 3, 49, 9 }, reader.dSeALow);
+			Assert.Equal(new double[] { 2.5, 3.5, 4.5, 50.5, 10.5 }, reader.dSeAClose);
+			Assert.Equal(new double[] { 1000, 1000, 100, 5000, 200 }, reader.dSeAVolume);
+			Assert.Equal(new double[] { 0, 0, 1, 7, 2 }, reader.dSeAOpenInt);
+			Assert.Equal(20240102, reader.iMaFirstDate);
 			Assert.Equal(20240110, reader.iMaLastDate);
 		}
 
@@ -219,7 +219,9 @@ namespace Downloader.Tests
 			writer.FlushDataRec();
 			Assert.Equal(19800101, writer.iMaFirstDate);
 			Assert.Equal(19800101, writer.iMaLastDate);
-			Assert.Equal(28, new FileInfo(Path.Combine(sDirectory, "F1.DAT")).Length);
+			data = File.ReadAllBytes(Path.Combine(sDirectory, "F1.DAT"));
+			Assert.Equal(28, data.Length);
+			Assert.Equal(new int[] { 0, 1 }, new int[] { MStools.getShort(data, 0), MStools.getShort(data, 2) });
 			Assert.Null(Open(sDirectory, "ABC").iSeADate);
 		}
 
