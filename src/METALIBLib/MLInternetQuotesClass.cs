@@ -134,9 +134,11 @@ namespace METALIBLib
                 }
                 catch (WebException)
                 {
-                    // Any WebException gives an empty array, even when earlier pages had already
-                    // been read.
-                    return new string[0];
+                    // A failed first request gives an empty array; a failure after earlier pages
+                    // were read is passed on, as the rows read so far are not the whole range.
+                    if (list.Count == 0)
+                        return new string[0];
+                    throw;
                 }
                 catch (Exception exception1)
                 {
@@ -179,24 +181,24 @@ namespace METALIBLib
                             // Prices are scaled by adjusted close over close, and volume by the
                             // inverse. Close 50 and adjusted close 25 give 0.5, so an open of 48
                             // becomes 24 and a volume of 1000 becomes 2000.
-                            double num2 = Convert.ToDouble(strArray3[6]) / Convert.ToDouble(strArray3[4]);
-                            this.adOpen[i] = Convert.ToDouble(strArray3[1]) * num2;
-                            this.adHigh[i] = Convert.ToDouble(strArray3[2]) * num2;
-                            this.adLow[i] = Convert.ToDouble(strArray3[3]) * num2;
-                            this.adClose[i] = Convert.ToDouble(strArray3[6]);
-                            this.adVolume[i] = Convert.ToDouble(strArray3[5]) / num2;
+                            double num2 = Convert.ToDouble(strArray3[6], NumberFormatInfo.InvariantInfo) / Convert.ToDouble(strArray3[4], NumberFormatInfo.InvariantInfo);
+                            this.adOpen[i] = Convert.ToDouble(strArray3[1], NumberFormatInfo.InvariantInfo) * num2;
+                            this.adHigh[i] = Convert.ToDouble(strArray3[2], NumberFormatInfo.InvariantInfo) * num2;
+                            this.adLow[i] = Convert.ToDouble(strArray3[3], NumberFormatInfo.InvariantInfo) * num2;
+                            this.adClose[i] = Convert.ToDouble(strArray3[6], NumberFormatInfo.InvariantInfo);
+                            this.adVolume[i] = Convert.ToDouble(strArray3[5], NumberFormatInfo.InvariantInfo) / num2;
                             // Holds close times volume, using the unadjusted values in both
                             // branches.
-                            this.adOpenInt[i] = Convert.ToDouble(strArray3[4]) * Convert.ToDouble(strArray3[5]);
+                            this.adOpenInt[i] = Convert.ToDouble(strArray3[4], NumberFormatInfo.InvariantInfo) * Convert.ToDouble(strArray3[5], NumberFormatInfo.InvariantInfo);
                         }
                         else
                         {
-                            this.adOpen[i] = Convert.ToDouble(strArray3[1]);
-                            this.adHigh[i] = Convert.ToDouble(strArray3[2]);
-                            this.adLow[i] = Convert.ToDouble(strArray3[3]);
-                            this.adClose[i] = Convert.ToDouble(strArray3[4]);
-                            this.adVolume[i] = Convert.ToDouble(strArray3[5]);
-                            this.adOpenInt[i] = Convert.ToDouble(strArray3[4]) * Convert.ToDouble(strArray3[5]);
+                            this.adOpen[i] = Convert.ToDouble(strArray3[1], NumberFormatInfo.InvariantInfo);
+                            this.adHigh[i] = Convert.ToDouble(strArray3[2], NumberFormatInfo.InvariantInfo);
+                            this.adLow[i] = Convert.ToDouble(strArray3[3], NumberFormatInfo.InvariantInfo);
+                            this.adClose[i] = Convert.ToDouble(strArray3[4], NumberFormatInfo.InvariantInfo);
+                            this.adVolume[i] = Convert.ToDouble(strArray3[5], NumberFormatInfo.InvariantInfo);
+                            this.adOpenInt[i] = Convert.ToDouble(strArray3[4], NumberFormatInfo.InvariantInfo) * Convert.ToDouble(strArray3[5], NumberFormatInfo.InvariantInfo);
                         }
                     }
                     else
@@ -221,7 +223,7 @@ namespace METALIBLib
                 {
                     this.aAdjDate[i] = Convert.ToInt32(DateTime.ParseExact(strArray3[0], "d-MMM-yy", new CultureInfo("en-US")).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
                     // Only the second column is kept.
-                    this.aAdjPrice[i] = Convert.ToDouble(strArray3[1]);
+                    this.aAdjPrice[i] = Convert.ToDouble(strArray3[1], NumberFormatInfo.InvariantInfo);
                 }
                 else
                 {
@@ -274,7 +276,7 @@ namespace METALIBLib
                     }
                     else
                     {
-                        this.dOpen = Convert.ToDouble(strArray[1]);
+                        this.dOpen = Convert.ToDouble(strArray[1], NumberFormatInfo.InvariantInfo);
                     }
                     if (strArray[2].Equals("N/A"))
                     {
@@ -282,7 +284,7 @@ namespace METALIBLib
                     }
                     else
                     {
-                        this.dHigh = Convert.ToDouble(strArray[2]);
+                        this.dHigh = Convert.ToDouble(strArray[2], NumberFormatInfo.InvariantInfo);
                     }
                     if (strArray[3].Equals("N/A"))
                     {
@@ -290,7 +292,7 @@ namespace METALIBLib
                     }
                     else
                     {
-                        this.dLow = Convert.ToDouble(strArray[3]);
+                        this.dLow = Convert.ToDouble(strArray[3], NumberFormatInfo.InvariantInfo);
                     }
                     if (strArray[4].Equals("N/A"))
                     {
@@ -298,7 +300,7 @@ namespace METALIBLib
                     }
                     else
                     {
-                        this.dClose = Convert.ToDouble(strArray[4]);
+                        this.dClose = Convert.ToDouble(strArray[4], NumberFormatInfo.InvariantInfo);
                     }
                     if (strArray[5].Equals("N/A"))
                     {
@@ -306,7 +308,7 @@ namespace METALIBLib
                     }
                     else
                     {
-                        this.dVolume = Convert.ToDouble(strArray[5]);
+                        this.dVolume = Convert.ToDouble(strArray[5], NumberFormatInfo.InvariantInfo);
                     }
                     // Set to 0 when either close or volume is missing, otherwise close times
                     // volume.
@@ -316,7 +318,7 @@ namespace METALIBLib
                     }
                     else
                     {
-                        this.dOpenInt = Convert.ToDouble(strArray[4]) * Convert.ToDouble(strArray[5]);
+                        this.dOpenInt = Convert.ToDouble(strArray[4], NumberFormatInfo.InvariantInfo) * Convert.ToDouble(strArray[5], NumberFormatInfo.InvariantInfo);
                     }
                 }
                 catch (Exception exception1)

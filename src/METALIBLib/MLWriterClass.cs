@@ -544,7 +544,8 @@ namespace METALIBLib
                 return;
             }
             if (iDate.Length != dOpen.Length || iDate.Length != dHigh.Length || iDate.Length != dLow.Length 
-                || iDate.Length != dClose.Length || iDate.Length != dVolume.Length)
+                || iDate.Length != dClose.Length || iDate.Length != dVolume.Length || iDate.Length != dOpenInterest.Length
+                || (iTime != null && iDate.Length != iTime.Length))
             {
                 throw new MLException("Error: BC_ARRAYS_MUST_HAVE_SAME_SIZE", E.BC_ARRAYS_MUST_HAVE_SAME_SIZE);
             }

@@ -344,12 +344,14 @@ namespace METALIBLib
 			if (!IsMetastockDirectory()) return;
 
 			// step 2 open the master file
+			if (fsMaster != null) fsMaster.Close();
 			fsMaster = new MSFileStream(sDirectory + @"\MASTER", FileMode.Open, access, share);
 			// Both index files are left positioned at their first entry, ready for sequential
 			// ReadMaster calls.
 			fsMaster.Seek(masterHeader.reclen, SeekOrigin.Begin);
 
 			// step 3 open the EMaster file
+			if (fsEMaster != null) fsEMaster.Close();
 			fsEMaster = new MSFileStream(sDirectory + @"\EMASTER", FileMode.Open, access, share);
 			fsEMaster.Seek(emasterHeader.reclen, SeekOrigin.Begin);
 			// Gives the number of securities listed in EMASTER, and all of them are still left to
@@ -667,7 +669,7 @@ namespace METALIBLib
 				int iCounter = 0;
 				// Fills the arrays in file order with the date and time as yyyyMMdd and HHmmss
 				// integers. The index matches across all eight arrays.
-				while(fsData.Position < fsData.Length) // write every entry in the Fx.DAT file
+				while(fsData.Position < fsData.Length && iCounter < iSeRecords) // write every entry in the Fx.DAT file
 				{
 					int iRead = fsData.Read(dataDetail.iobuff, 0, dataDetail.reclen);
 					if (iRead != dataDetail.reclen)

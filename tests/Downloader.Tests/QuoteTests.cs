@@ -1,4 +1,10 @@
 using System;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using METALIBLib;
 using Xunit;
 
@@ -46,6 +52,59 @@ namespace Downloader.Tests
 			quotes.DownloadHistoricalQuotes("ABC", 20240110, 20240120, DOWNLOADINTERVAL.D, false);
 			quotes.DownloadHistoricalQuotes("NONE", 20240101, 20240120, DOWNLOADINTERVAL.D, false);
 			Assert.Equal(new int[] { 20240103 }, quotes.aiDate);
+		}
+
+		[Fact]
+		public void DownloadHistoricalQuotes_AFailureAfterTheFirstPage_IsPassedOn()
+		{
+			TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+			proxy.Start();
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port + "/");
+			Thread thread = new Thread(delegate ()
+			{
+				// The first page holds one row of the range; the next request is closed unanswered.
+				using (TcpClient client = proxy.AcceptTcpClient())
+				{
+					StreamReader request = new StreamReader(client.GetStream());
+					while (request.ReadLine().Length > 0) { }
+					byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\n" + PriceHeader + "\n4-Jan-24,1,1,1,1,100,1\n");
+					client.GetStream().Write(reply, 0, reply.Length);
+				}
+				proxy.AcceptTcpClient().Close();
+			});
+			thread.IsBackground = true;
+			thread.Start();
+			try
+			{
+				Assert.Throws<WebException>(() => new MLInternetQuotesClass().DownloadHistoricalQuotes("ABC", 20240102, 20240105, DOWNLOADINTERVAL.D, false));
+			}
+			finally
+			{
+				proxy.Stop();
+			}
+		}
+
+		[Fact]
+		public void Downloads_ReadPricesWithAPoint_InACommaCulture()
+		{
+			service.Write("ABC.csv", PriceHeader, "2024-01-03,10.5,12.25,9.5,11.5,1000,11.5");
+			service.Write("ABC.div.csv", "Date,Dividends", "2024-01-03,0.25");
+			MLInternetQuotesClass quotes = new MLInternetQuotesClass();
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				quotes.DownloadHistoricalQuotes("ABC", 20240101, 20240105, DOWNLOADINTERVAL.D, false);
+				quotes.DownloadHistoricalAdjustments("ABC", 20240101, 20240105, DOWNLOADINTERVAL.D);
+				quotes.DownloadTodayQuotes("ABC", DOWNLOADINTERVAL.D);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+			Assert.Equal(new double[] { 10.5, 12.25, 9.5, 11.5 }, new double[] { quotes.adOpen[0], quotes.adHigh[0], quotes.adLow[0], quotes.adClose[0] });
+			Assert.Equal(new double[] { 0.25 }, quotes.aAdjPrice);
+			Assert.Equal(new double[] { 10.5, 12.25, 9.5, 11.5, 11500 }, new double[] { quotes.dOpen, quotes.dHigh, quotes.dLow, quotes.dClose, quotes.dOpenInt });
 		}
 
 		[Fact]
