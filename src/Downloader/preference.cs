@@ -75,7 +75,7 @@ namespace Downloader
 		}
 
 		/// <summary>
-		/// Writes the file once; the finalizer no longer writes it again at collection.
+		/// Writes the file; after that the finalizer does not write it again at collection.
 		/// </summary>
 		public void Close()
         {
