@@ -6,7 +6,6 @@ namespace METALIBLib
     using System.IO;
     using System.Net;
     using System.Text;
-    using System.Windows.Forms;
 
     public class MLInternetQuotesClass
     {
@@ -74,61 +73,55 @@ namespace METALIBLib
                 iStartDate = 19600101;
             }
             // The service takes months zero based, so March goes out as 2.
-            int num = MSUtility.MStools.toDate(iStartDate).Month - 1;
-            int num2 = MSUtility.MStools.toDate(iStartDate).Day;
-            int year = MSUtility.MStools.toDate(iStartDate).Year;
-            int num4 = iLastDate;
-            int num5 = 0;
+            int iStartMonth = MSUtility.MStools.toDate(iStartDate).Month - 1;
+            int iStartDay = MSUtility.MStools.toDate(iStartDate).Day;
+            int iStartYear = MSUtility.MStools.toDate(iStartDate).Year;
+            int iEndDate = iLastDate;
+            int iPrevDate = 0;
             // Cleared at the start of each reply and set again only when that reply adds a new
             // date. A reply with nothing new ends the loop.
-            bool flag = true;
+            bool bNewRows = true;
             ArrayList list = new ArrayList();
-            while (flag)
+            while (bNewRows)
             {
-                int num9;
-                int num8;
-                int num7;
-                int num6;
-                num6 = MSUtility.MStools.toDate(num4).Month - 1;
-                num7 = MSUtility.MStools.toDate(num4).Day;
-                num8 = MSUtility.MStools.toDate(num4).Year;
-                num9 = 0;
-                string requestUriString = "";
+                int iEndMonth = MSUtility.MStools.toDate(iEndDate).Month - 1;
+                int iEndDay = MSUtility.MStools.toDate(iEndDate).Day;
+                int iEndYear = MSUtility.MStools.toDate(iEndDate).Year;
+                string sRequestUri;
                 if (getPrice)
                 {
                     // g=d asks for daily price rows and g=v for dividend rows. Otherwise the two
                     // requests are the same.
-                    requestUriString = "http://ichart.yahoo.com/table.csv?s=" + strsymbol + "&d=" + num6 + "&e=" + num7 + "&f=" + num8 + "&g=d&a=" + num + "&b=" + num2 + "&c=" + year + "&ignore=.csv";
+                    sRequestUri = "http://ichart.yahoo.com/table.csv?s=" + strsymbol + "&d=" + iEndMonth + "&e=" + iEndDay + "&f=" + iEndYear + "&g=d&a=" + iStartMonth + "&b=" + iStartDay + "&c=" + iStartYear + "&ignore=.csv";
                 }
                 else
                 {
-                    requestUriString = "http://ichart.yahoo.com/table.csv?s=" + strsymbol + "&d=" + num6 + "&e=" + num7 + "&f=" + num8 + "&g=v&a=" + num + "&b=" + num2 + "&c=" + year + "&ignore=.csv";
+                    sRequestUri = "http://ichart.yahoo.com/table.csv?s=" + strsymbol + "&d=" + iEndMonth + "&e=" + iEndDay + "&f=" + iEndYear + "&g=v&a=" + iStartMonth + "&b=" + iStartDay + "&c=" + iStartYear + "&ignore=.csv";
                 }
                 try
                 {
-                    HttpWebResponse response = (HttpWebResponse) WebRequest.Create(requestUriString).GetResponse();
+                    WebResponse response = WebRequest.Create(sRequestUri).GetResponse();
                     StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.ASCII);
-                    flag = false;
+                    bNewRows = false;
                     // Skips the header line.
                     reader.ReadLine();
                     while (reader.Peek() > 0)
                     {
-                        string str2 = reader.ReadLine();
-                        char[] separator = new char[] { ',' };
-                        string[] strArray = str2.Split(separator);
+                        string sLine = reader.ReadLine();
+                        string[] sFields = sLine.Split(',');
                         // Turns "5-Mar-09" into 20090305. The two digit year is resolved by the
                         // en-US calendar.
-                        num9 = Convert.ToInt32(DateTime.ParseExact(strArray[0], "d-MMM-yy", new CultureInfo("en-US")).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
+                        int iRowDate = Convert.ToInt32(DateTime.ParseExact(sFields[0], "d-MMM-yy", new CultureInfo("en-US")).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
                         // The row at the page boundary comes back again as the first row of the
                         // next page. Skipping a date equal to the last one kept drops that repeat.
-                        if ((num9 != num5) && ((num9 >= iStartDate) && (num9 <= iLastDate)))
+                        if ((iRowDate != iPrevDate) && ((iRowDate >= iStartDate) && (iRowDate <= iLastDate)))
                         {
-                            list.Add(str2);
-                            num5 = num9;
-                            flag = true;
+                            list.Add(sLine);
+                            iPrevDate = iRowDate;
+                            bNewRows = true;
                         }
                         // Moves the end of the next request to the oldest date in this reply.
-                        num4 = num9;
+                        iEndDate = iRowDate;
                     }
                     reader.Close();
                 }
@@ -140,65 +133,64 @@ namespace METALIBLib
                         return new string[0];
                     throw;
                 }
-                catch (Exception exception1)
+                catch (Exception ex)
                 {
-                    throw exception1;
+                    throw ex;
                 }
             }
             // Turns the newest-first order into oldest first.
             list.Reverse();
-            string[] strArray2 = new string[list.Count];
+            string[] sLines = new string[list.Count];
             for (int i = 0; i < list.Count; i++)
             {
-                strArray2[i] = (string) list[i];
+                sLines[i] = (string) list[i];
             }
-            return strArray2;
+            return sLines;
         }
 
         public void DownloadHistoricalQuotes(string sDownloadSymbol, int iStartDate, int iLastDate, DOWNLOADINTERVAL Interval, bool bAdjustOHLC)
         {
-            char[] separator = new char[] { ',' };
-            string[] strArray2 = this.GetQuoteFromWebSite(sDownloadSymbol, iStartDate, iLastDate, true);
+            string[] sLines = GetQuoteFromWebSite(sDownloadSymbol, iStartDate, iLastDate, true);
             // With no rows, the arrays from the previous call are left as they were.
-            if (strArray2.Length != 0)
+            if (sLines.Length != 0)
             {
-                this.aiDate = new int[strArray2.Length];
-                this.adOpen = new double[strArray2.Length];
-                this.adHigh = new double[strArray2.Length];
-                this.adLow = new double[strArray2.Length];
-                this.adClose = new double[strArray2.Length];
-                this.adVolume = new double[strArray2.Length];
-                this.adOpenInt = new double[strArray2.Length];
-                for (int i = 0; i < strArray2.Length; i++)
+                aiDate = new int[sLines.Length];
+                adOpen = new double[sLines.Length];
+                adHigh = new double[sLines.Length];
+                adLow = new double[sLines.Length];
+                adClose = new double[sLines.Length];
+                adVolume = new double[sLines.Length];
+                adOpenInt = new double[sLines.Length];
+                for (int i = 0; i < sLines.Length; i++)
                 {
-                    string[] strArray3 = strArray2[i].Split(separator);
-                    if (strArray3.Length > 1)
+                    string[] sFields = sLines[i].Split(',');
+                    if (sFields.Length > 1)
                     {
-                        this.aiDate[i] = Convert.ToInt32(DateTime.ParseExact(strArray3[0], "d-MMM-yy", new CultureInfo("en-US")).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
+                        aiDate[i] = Convert.ToInt32(DateTime.ParseExact(sFields[0], "d-MMM-yy", new CultureInfo("en-US")).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
                         if (bAdjustOHLC)
                         {
                             // Columns are date, open, high, low, close, volume, adjusted close.
                             // Prices are scaled by adjusted close over close, and volume by the
                             // inverse. Close 50 and adjusted close 25 give 0.5, so an open of 48
                             // becomes 24 and a volume of 1000 becomes 2000.
-                            double num2 = Convert.ToDouble(strArray3[6], NumberFormatInfo.InvariantInfo) / Convert.ToDouble(strArray3[4], NumberFormatInfo.InvariantInfo);
-                            this.adOpen[i] = Convert.ToDouble(strArray3[1], NumberFormatInfo.InvariantInfo) * num2;
-                            this.adHigh[i] = Convert.ToDouble(strArray3[2], NumberFormatInfo.InvariantInfo) * num2;
-                            this.adLow[i] = Convert.ToDouble(strArray3[3], NumberFormatInfo.InvariantInfo) * num2;
-                            this.adClose[i] = Convert.ToDouble(strArray3[6], NumberFormatInfo.InvariantInfo);
-                            this.adVolume[i] = Convert.ToDouble(strArray3[5], NumberFormatInfo.InvariantInfo) / num2;
+                            double dRatio = Convert.ToDouble(sFields[6], NumberFormatInfo.InvariantInfo) / Convert.ToDouble(sFields[4], NumberFormatInfo.InvariantInfo);
+                            adOpen[i] = Convert.ToDouble(sFields[1], NumberFormatInfo.InvariantInfo) * dRatio;
+                            adHigh[i] = Convert.ToDouble(sFields[2], NumberFormatInfo.InvariantInfo) * dRatio;
+                            adLow[i] = Convert.ToDouble(sFields[3], NumberFormatInfo.InvariantInfo) * dRatio;
+                            adClose[i] = Convert.ToDouble(sFields[6], NumberFormatInfo.InvariantInfo);
+                            adVolume[i] = Convert.ToDouble(sFields[5], NumberFormatInfo.InvariantInfo) / dRatio;
                             // Holds close times volume, using the unadjusted values in both
                             // branches.
-                            this.adOpenInt[i] = Convert.ToDouble(strArray3[4], NumberFormatInfo.InvariantInfo) * Convert.ToDouble(strArray3[5], NumberFormatInfo.InvariantInfo);
+                            adOpenInt[i] = Convert.ToDouble(sFields[4], NumberFormatInfo.InvariantInfo) * Convert.ToDouble(sFields[5], NumberFormatInfo.InvariantInfo);
                         }
                         else
                         {
-                            this.adOpen[i] = Convert.ToDouble(strArray3[1], NumberFormatInfo.InvariantInfo);
-                            this.adHigh[i] = Convert.ToDouble(strArray3[2], NumberFormatInfo.InvariantInfo);
-                            this.adLow[i] = Convert.ToDouble(strArray3[3], NumberFormatInfo.InvariantInfo);
-                            this.adClose[i] = Convert.ToDouble(strArray3[4], NumberFormatInfo.InvariantInfo);
-                            this.adVolume[i] = Convert.ToDouble(strArray3[5], NumberFormatInfo.InvariantInfo);
-                            this.adOpenInt[i] = Convert.ToDouble(strArray3[4], NumberFormatInfo.InvariantInfo) * Convert.ToDouble(strArray3[5], NumberFormatInfo.InvariantInfo);
+                            adOpen[i] = Convert.ToDouble(sFields[1], NumberFormatInfo.InvariantInfo);
+                            adHigh[i] = Convert.ToDouble(sFields[2], NumberFormatInfo.InvariantInfo);
+                            adLow[i] = Convert.ToDouble(sFields[3], NumberFormatInfo.InvariantInfo);
+                            adClose[i] = Convert.ToDouble(sFields[4], NumberFormatInfo.InvariantInfo);
+                            adVolume[i] = Convert.ToDouble(sFields[5], NumberFormatInfo.InvariantInfo);
+                            adOpenInt[i] = Convert.ToDouble(sFields[4], NumberFormatInfo.InvariantInfo) * Convert.ToDouble(sFields[5], NumberFormatInfo.InvariantInfo);
                         }
                     }
                     else
@@ -211,19 +203,18 @@ namespace METALIBLib
 
         public void DownloadHistoricalAdjustments(string sDownloadSymbol, int iStartDate, int iLastDate, DOWNLOADINTERVAL Interval)
         {
-            char[] separator = new char[] { ',' };
-            string[] strArray2 = this.GetQuoteFromWebSite(sDownloadSymbol, iStartDate, iLastDate, false);
+            string[] sLines = GetQuoteFromWebSite(sDownloadSymbol, iStartDate, iLastDate, false);
             // Unlike the price arrays, these are replaced even when no rows came back.
-            this.aAdjDate = new int[strArray2.Length];
-            this.aAdjPrice = new double[strArray2.Length];
-            for (int i = 0; i < strArray2.Length; i++)
+            aAdjDate = new int[sLines.Length];
+            aAdjPrice = new double[sLines.Length];
+            for (int i = 0; i < sLines.Length; i++)
             {
-                string[] strArray3 = strArray2[i].Split(separator);
-                if (strArray3.Length > 1)
+                string[] sFields = sLines[i].Split(',');
+                if (sFields.Length > 1)
                 {
-                    this.aAdjDate[i] = Convert.ToInt32(DateTime.ParseExact(strArray3[0], "d-MMM-yy", new CultureInfo("en-US")).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
+                    aAdjDate[i] = Convert.ToInt32(DateTime.ParseExact(sFields[0], "d-MMM-yy", new CultureInfo("en-US")).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
                     // Only the second column is kept.
-                    this.aAdjPrice[i] = Convert.ToDouble(strArray3[1], NumberFormatInfo.InvariantInfo);
+                    aAdjPrice[i] = Convert.ToDouble(sFields[1], NumberFormatInfo.InvariantInfo);
                 }
                 else
                 {
@@ -234,98 +225,96 @@ namespace METALIBLib
 
         private string GetTodayQuoteFromWebSite(string strsymbol)
         {
-            string requestUriString = "http://finance.yahoo.com/d/quotes.csv?s=" + strsymbol + "&f=d1ohgl1v&e=.csv";
-            string str2 = "";
+            string sRequestUri = "http://finance.yahoo.com/d/quotes.csv?s=" + strsymbol + "&f=d1ohgl1v&e=.csv";
+            string sLine = "";
             try
             {
-                StreamReader reader = new StreamReader(((HttpWebResponse) WebRequest.Create(requestUriString).GetResponse()).GetResponseStream(), Encoding.ASCII);
+                StreamReader reader = new StreamReader(WebRequest.Create(sRequestUri).GetResponse().GetResponseStream(), Encoding.ASCII);
                 // Only the last line of the reply is kept. An empty reply yields "", which the
                 // caller rejects.
                 while (reader.Peek() > 0)
                 {
-                    str2 = reader.ReadLine();
+                    sLine = reader.ReadLine();
                 }
                 reader.Close();
             }
-            catch (Exception exception1)
+            catch (Exception ex)
             {
-                throw exception1;
+                throw ex;
             }
-            return str2;
+            return sLine;
         }
 
         public void DownloadTodayQuotes(string sDownloadSymbol, DOWNLOADINTERVAL Interval)
         {
-            char[] chArray1 = new char[] { ',' };
-            string str = this.GetTodayQuoteFromWebSite(sDownloadSymbol);
+            string sLine = GetTodayQuoteFromWebSite(sDownloadSymbol);
             // Fields are read in the order date, open, high, low, close, volume.
-            string[] strArray = str.Split(chArray1);
-            char[] anyOf = "\"".ToCharArray();
+            string[] sFields = sLine.Split(',');
             // The date comes back wrapped in double quotes.
-            strArray[0] = strArray[0].Trim(anyOf);
-            if (strArray.Length > 1)
+            sFields[0] = sFields[0].Trim('"');
+            if (sFields.Length > 1)
             {
                 try
                 {
                     // Month and day may be one digit, so "3/5/2009" gives 20090305.
-                    this.iDate = Convert.ToInt32(DateTime.ParseExact(strArray[0], "%M/%d/yyyy", new CultureInfo("en-US")).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
+                    iDate = Convert.ToInt32(DateTime.ParseExact(sFields[0], "%M/%d/yyyy", new CultureInfo("en-US")).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
                     // A field reported as "N/A" is stored as 0.
-                    if (strArray[1].Equals("N/A"))
+                    if (sFields[1].Equals("N/A"))
                     {
-                        this.dOpen = 0.0;
+                        dOpen = 0.0;
                     }
                     else
                     {
-                        this.dOpen = Convert.ToDouble(strArray[1], NumberFormatInfo.InvariantInfo);
+                        dOpen = Convert.ToDouble(sFields[1], NumberFormatInfo.InvariantInfo);
                     }
-                    if (strArray[2].Equals("N/A"))
+                    if (sFields[2].Equals("N/A"))
                     {
-                        this.dHigh = 0.0;
-                    }
-                    else
-                    {
-                        this.dHigh = Convert.ToDouble(strArray[2], NumberFormatInfo.InvariantInfo);
-                    }
-                    if (strArray[3].Equals("N/A"))
-                    {
-                        this.dLow = 0.0;
+                        dHigh = 0.0;
                     }
                     else
                     {
-                        this.dLow = Convert.ToDouble(strArray[3], NumberFormatInfo.InvariantInfo);
+                        dHigh = Convert.ToDouble(sFields[2], NumberFormatInfo.InvariantInfo);
                     }
-                    if (strArray[4].Equals("N/A"))
+                    if (sFields[3].Equals("N/A"))
                     {
-                        this.dClose = 0.0;
-                    }
-                    else
-                    {
-                        this.dClose = Convert.ToDouble(strArray[4], NumberFormatInfo.InvariantInfo);
-                    }
-                    if (strArray[5].Equals("N/A"))
-                    {
-                        this.dVolume = 0.0;
+                        dLow = 0.0;
                     }
                     else
                     {
-                        this.dVolume = Convert.ToDouble(strArray[5], NumberFormatInfo.InvariantInfo);
+                        dLow = Convert.ToDouble(sFields[3], NumberFormatInfo.InvariantInfo);
+                    }
+                    if (sFields[4].Equals("N/A"))
+                    {
+                        dClose = 0.0;
+                    }
+                    else
+                    {
+                        dClose = Convert.ToDouble(sFields[4], NumberFormatInfo.InvariantInfo);
+                    }
+                    if (sFields[5].Equals("N/A"))
+                    {
+                        dVolume = 0.0;
+                    }
+                    else
+                    {
+                        dVolume = Convert.ToDouble(sFields[5], NumberFormatInfo.InvariantInfo);
                     }
                     // Set to 0 when either close or volume is missing, otherwise close times
                     // volume.
-                    if (strArray[4].Equals("N/A") || strArray[5].Equals("N/A"))
+                    if (sFields[4].Equals("N/A") || sFields[5].Equals("N/A"))
                     {
-                        this.dOpenInt = 0.0;
+                        dOpenInt = 0.0;
                     }
                     else
                     {
-                        this.dOpenInt = Convert.ToDouble(strArray[4], NumberFormatInfo.InvariantInfo) * Convert.ToDouble(strArray[5], NumberFormatInfo.InvariantInfo);
+                        dOpenInt = Convert.ToDouble(sFields[4], NumberFormatInfo.InvariantInfo) * Convert.ToDouble(sFields[5], NumberFormatInfo.InvariantInfo);
                     }
                 }
-                catch (Exception exception1)
+                catch (Exception ex)
                 {
-                    System.Diagnostics.Trace.WriteLine("Exception DownloadTodayQuotes>" + str);
-                    System.Diagnostics.Trace.WriteLine("Exception>" + exception1.ToString());
-                    throw exception1;
+                    System.Diagnostics.Trace.WriteLine("Exception DownloadTodayQuotes>" + sLine);
+                    System.Diagnostics.Trace.WriteLine("Exception>" + ex.ToString());
+                    throw ex;
                 }
             }
             else
