@@ -153,7 +153,7 @@ namespace METALIBLib
 			long lOldPosition = fsEMaster.Position;
 
 			// Skips the header. Entries start one header length into the file.
-			fsEMaster.Seek((long)emasterHeader.reclen, SeekOrigin.Begin);
+			fsEMaster.Seek(emasterHeader.reclen, SeekOrigin.Begin);
 
 			EMasterDetail emd = new EMasterDetail(); // create a temporary EMasterDetail object
 			while((fsEMaster.Position < fsEMaster.Length) && (!bFound))
@@ -182,7 +182,7 @@ namespace METALIBLib
 		protected bool EMasterLocate(string sSecurityName)
 		{
 			// position to first record in EMASTER
-			fsEMaster.Seek((long)emasterHeader.reclen, SeekOrigin.Begin);
+			fsEMaster.Seek(emasterHeader.reclen, SeekOrigin.Begin);
 
 			while(fsEMaster.Position < fsEMaster.Length) // write every entry in the shares file
 			{
@@ -196,7 +196,7 @@ namespace METALIBLib
 				{
 					// Steps back so the caller's next ReadMaster reads the matching record. This
 					// match is exact, unlike MasterLocate.
-					fsEMaster.Seek((long)-1*emasterDetail.reclen, SeekOrigin.Current);
+					fsEMaster.Seek(-1*emasterDetail.reclen, SeekOrigin.Current);
 					return true;
 				}
 			}
@@ -211,7 +211,7 @@ namespace METALIBLib
 		protected bool MasterLocate(string sSecurityName)
 		{
 			// position to first record in MASTER
-			fsMaster.Seek((long)masterHeader.reclen, SeekOrigin.Begin);
+			fsMaster.Seek(masterHeader.reclen, SeekOrigin.Begin);
 			while(fsMaster.Position < fsMaster.Length) // write every entry in the shares file
 			{
 				int iRead = fsMaster.Read(masterDetail.iobuff, 0, masterDetail.reclen);
@@ -222,11 +222,11 @@ namespace METALIBLib
 
 				// This is a prefix match against the stored name with trailing blanks trimmed. A
 				// stored "IBM" matches "IBM CORP", and the first such record in file order wins.
-				if (sSecurityName.StartsWith(masterDetail.getFileName().TrimEnd((char[])null)))
+				if (sSecurityName.StartsWith(masterDetail.getFileName().TrimEnd()))
 				{
 					// Steps back one record so the stream sits at the start of the match and the
 					// next read returns that record again.
-					fsMaster.Seek((long)-1*masterDetail.reclen, SeekOrigin.Current);
+					fsMaster.Seek(-1*masterDetail.reclen, SeekOrigin.Current);
 					return true;
 				}
 			}
@@ -322,7 +322,7 @@ namespace METALIBLib
 			// The count is taken over the whole EMASTER file after its header, so it stays the
 			// same however far the scan has gone. For example, a 192-byte header and 192-byte
 			// records in a 1152-byte file give (1152 - 192) / 192 = 5 records.
-			iMaRecords = (int)(fsEMaster.Length - (long)emasterHeader.reclen)/emasterDetail.reclen;
+			iMaRecords = (int)(fsEMaster.Length - emasterHeader.reclen)/emasterDetail.reclen;
 			// This is measured after the read, so the record just loaded is not counted. After the
 			// first of 5 records this gives 4.
 			iMaRecordsLeft = (int)(fsEMaster.Length - fsEMaster.Position)/emasterDetail.reclen;
@@ -356,7 +356,7 @@ namespace METALIBLib
 			fsEMaster.Seek(emasterHeader.reclen, SeekOrigin.Begin);
 			// Gives the number of securities listed in EMASTER, and all of them are still left to
 			// read at this point.
-			iMaRecords = (int)(fsEMaster.Length - (long)emasterHeader.reclen)/emasterDetail.reclen;
+			iMaRecords = (int)(fsEMaster.Length - emasterHeader.reclen)/emasterDetail.reclen;
 			iMaRecordsLeft = (int)(fsEMaster.Length - fsEMaster.Position)/emasterDetail.reclen;
 		} // OpenDirectory
 
@@ -423,10 +423,10 @@ namespace METALIBLib
 			}
 
 			// locate and read FirstDate and LastDate
-			fsData.Seek((long)dataHeader.reclen, SeekOrigin.Begin);
+			fsData.Seek(dataHeader.reclen, SeekOrigin.Begin);
 			// A data file holding only its header has no price records. The last date becomes 0
 			// and the first date keeps the value read from EMASTER.
-			if (fsData.Length <= (long)dataHeader.reclen)
+			if (fsData.Length <= dataHeader.reclen)
 			{
 				iMaLastDate = 0;
 			}
@@ -442,7 +442,7 @@ namespace METALIBLib
 				iMaFirstDate = Convert.ToInt32(dataDetail.getDate().ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
 
 				// read the last record
-				fsData.Seek((long)-1*dataDetail.reclen, SeekOrigin.End);
+				fsData.Seek(-1*dataDetail.reclen, SeekOrigin.End);
 				iRead = fsData.Read(dataDetail.iobuff, 0, dataDetail.reclen);
 				if (iRead != dataDetail.reclen)
 				{
@@ -451,7 +451,7 @@ namespace METALIBLib
 				iMaLastDate = Convert.ToInt32(dataDetail.getDate().ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
 			}
 			// Returns to the first price record so reading starts at the oldest data.
-			fsData.Seek((long)dataHeader.reclen, SeekOrigin.Begin);
+			fsData.Seek(dataHeader.reclen, SeekOrigin.Begin);
 			// Each field takes 4 bytes. With 7 fields a record is 28 bytes, so a 308-byte file
 			// with a 28-byte header holds (308 - 28) / 28 = 10 records.
 			iSeRecords = (int)(fsData.Length - (dataHeader.reclen))/(4*emasterDetail.getNumberOfFields());
@@ -491,10 +491,10 @@ namespace METALIBLib
 			}
 
 			// locate and read FirstDate and LastDate
-			fsData.Seek((long)dataHeader.reclen, SeekOrigin.Begin);
+			fsData.Seek(dataHeader.reclen, SeekOrigin.Begin);
 			// When there are no price records the last date becomes 0 and the first date stays as
 			// EMASTER gave it.
-			if (fsData.Length <= (long)dataHeader.reclen)
+			if (fsData.Length <= dataHeader.reclen)
 			{
 				iMaLastDate = 0;
 			}
@@ -510,7 +510,7 @@ namespace METALIBLib
 				iMaFirstDate = Convert.ToInt32(dataDetail.getDate().ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
 
 				// read the last record
-				fsData.Seek((long)-1*dataDetail.reclen, SeekOrigin.End);
+				fsData.Seek(-1*dataDetail.reclen, SeekOrigin.End);
 				iRead = fsData.Read(dataDetail.iobuff, 0, dataDetail.reclen);
 				if (iRead != dataDetail.reclen)
 				{
@@ -519,7 +519,7 @@ namespace METALIBLib
 				iMaLastDate = Convert.ToInt32(dataDetail.getDate().ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
 			}
 			// Leaves the stream at the first price record.
-			fsData.Seek((long)dataHeader.reclen, SeekOrigin.Begin);
+			fsData.Seek(dataHeader.reclen, SeekOrigin.Begin);
 			// Record width is 4 bytes per field, as in OpenSecurityByName.
 			iSeRecords = (int)(fsData.Length - (dataHeader.reclen))/(4*emasterDetail.getNumberOfFields());
 			iSeRecordsLeft = (int)(fsData.Length - fsData.Position)/(4*emasterDetail.getNumberOfFields());
@@ -721,7 +721,7 @@ namespace METALIBLib
 		public void SeekToBegin()
 		{
 			// seek to the first record
-			fsData.Seek((long)(iMaNrFields*4), SeekOrigin.Begin);
+			fsData.Seek(iMaNrFields*4, SeekOrigin.Begin);
 			iSeRecordsLeft = (int)(fsData.Length - fsData.Position)/(4*emasterDetail.getNumberOfFields());
 		} // SeekToBegin
 
@@ -740,7 +740,7 @@ namespace METALIBLib
 		public void SeekToEnd()
 		{
 			// seek to the end of the file
-			fsData.Seek((long)0, SeekOrigin.End);
+			fsData.Seek(0, SeekOrigin.End);
 			iSeRecordsLeft = (int)(fsData.Length - fsData.Position)/(4*emasterDetail.getNumberOfFields());
 		} // SeekToEnd
 

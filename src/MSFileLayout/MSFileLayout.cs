@@ -46,7 +46,7 @@ namespace MSFileLayout {
             // Builds the value little-endian, with the low byte at 0 and the high byte at 1. The
             // cast to short turns values with the top bit set negative, e.g. bytes 0xFF, 0xFF give
             // -1.
-            return ((short)(((short)iobuff[0]) + (((short)iobuff[1]) << 8)));
+            return ((short)(iobuff[0] + (iobuff[1] << 8)));
         }
 
         public void setMaxRec(short maxRec) {
