@@ -130,7 +130,7 @@ namespace MSFileLayout
 
         public void setFileNumber(byte fileNumber)
         {
-            iobuff[2] = (byte)fileNumber;
+            iobuff[2] = fileNumber;
         }
 
         public byte getNumberOfFields()
@@ -140,7 +140,7 @@ namespace MSFileLayout
 
         public void setNumberOfFields(byte numberOfFields)
         {
-            iobuff[6] = (byte)numberOfFields;
+            iobuff[6] = numberOfFields;
         }
 
         public void setReserved1()
@@ -155,7 +155,7 @@ namespace MSFileLayout
 
         public void setAF(byte AF)
         {
-            iobuff[8] = (byte) AF;
+            iobuff[8] = AF;
         }
 
         public byte getRS()
@@ -165,7 +165,7 @@ namespace MSFileLayout
 
         public void setRS(byte RS)
         {
-            iobuff[9] = (byte) RS;
+            iobuff[9] = RS;
         }
 
         public string getSymbol()
@@ -227,7 +227,7 @@ namespace MSFileLayout
 
         public void setTimeInterval(byte timeInterval)
         {
-            iobuff[62] = (byte) timeInterval;
+            iobuff[62] = timeInterval;
         }
 
         public System.DateTime getFirstDate()
