@@ -242,10 +242,8 @@ namespace Downloader
 
                                     if (!symbolList.ContainsKey(exchange+ticker))
                                     {
-                                        // This local sd hides the dialog field of the same name
-                                        // inside this block.
-                                        symbolData sd =  new symbolData(exchange, ticker, name);
-                                        symbolList.Add(exchange+ticker, sd);
+                                        symbolData sData =  new symbolData(exchange, ticker, name);
+                                        symbolList.Add(exchange+ticker, sData);
                                     }
                                 }
 
